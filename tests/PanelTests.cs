@@ -46,12 +46,14 @@ public class PanelTests : IDisposable
     [Fact]
     public void PanelOpensAppWithPerUserDataFolder()
     {
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
+        var dataHome = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);    // where Mono puts local app data
         var panel = Control.FromHandle(Open("", m => { }));
         Assert.True(Directory.Exists(Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Bradelia", "Cadwork")));
         Assert.Equal("https://app.plancloud.example/clients/cad/index.html?ClientMode=Cadwork&ClientVersion=1.0.0",
             panel.Controls[0].Text);
+        Directory.Delete(dataHome, true);
     }
 
     [Fact]
