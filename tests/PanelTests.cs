@@ -9,7 +9,8 @@ using Xunit;
 // Each line of a test's input is one message the page posts: "<source URI> <message>".
 public class PanelTests : IDisposable
 {
-    private const string Origin = "https://plancloud.sharepoint.example";
+    private const string Origin = "https://app.plancloud.example";
+    private const string Page = Origin + "/clients/cad/index.html?ClientMode=Cadwork&ClientVersion=1.0.0";
     private IntPtr _hwnd;
 
     private IntPtr Open(string input, Action<string> onViewpoint)
@@ -51,8 +52,7 @@ public class PanelTests : IDisposable
         var panel = Control.FromHandle(Open("", m => { }));
         Assert.True(Directory.Exists(Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Bradelia", "Cadwork")));
-        Assert.Equal("https://app.plancloud.example/clients/cad/index.html?ClientMode=Cadwork&ClientVersion=1.0.0",
-            panel.Controls[0].Text);
+        Assert.Equal(Page, panel.Controls[0].Text);
         Directory.Delete(dataHome, true);
     }
 
@@ -61,11 +61,11 @@ public class PanelTests : IDisposable
     {
         var got = new List<string>();
         var threads = new List<int>();
-        Open(Origin + " {\"a\":1}\n"
+        Open(Page + " {\"a\":1}\n"
             + "https://other.example/ x\n"
             + Origin + ".other.test/ y\n"
             + Origin + "/ \n"
-            + "HTTPS://PlanCloud.SharePoint.Example/sites/a  b \n",
+            + "HTTPS://App.PlanCloud.Example/sites/a  b \n",
             m => { got.Add(m); threads.Add(Thread.CurrentThread.ManagedThreadId); });
         PumpUntil(() => got.Count >= 2);
         Assert.Equal(new[] { "{\"a\":1}", " b " }, got);

@@ -13,11 +13,11 @@ namespace Bradelia.Views
         private readonly Action<string> _onViewpoint;
 
         /// <summary>
-        /// The page loaded here and AllowedOrigin are separate hosts. Messages are accepted only
-        /// from AllowedOrigin.
+        /// AllowedOrigin is the host of the page loaded here. Messages are accepted only from
+        /// AllowedOrigin.
         /// </summary>
         private const string BradeliaUrl  = "https://app.plancloud.example/clients/cad/index.html?ClientMode=Cadwork&ClientVersion=1.0.0";
-        private const string AllowedOrigin = "https://plancloud.sharepoint.example";
+        private const string AllowedOrigin = "https://app.plancloud.example";
 
         public BradeliaForm(Action<string> onViewpoint)
         {
